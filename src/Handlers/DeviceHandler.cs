@@ -1,4 +1,3 @@
-using AutoUpdaterDotNET;
 using EFCore_LocalDB;
 using MethodDecorator;
 using RalveRel.Enums;
@@ -6,6 +5,7 @@ using RalveRel.Models;
 using RalveRel.ViewModel;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -36,6 +36,15 @@ namespace RalveRel.Handlers
 
                     if (internet)
                     {
+                        // The local Version, Updated and RemainPaper go up before Sync_TB_DEVICE
+                        // overwrites them, and the local logs are pushed.
+                        DeviceSyncService.Sync_TB_DEVICE_UPDATE(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_ACCOUNTING_BARCODE(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_ACCOUNTING_CARD(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_ACCOUNTING_CASH(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_BOOT(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_COUNTRY_USAGE(localDevice.Id);
+                        DeviceSyncService.Sync_TB_LOG_MENU_USAGE(localDevice.Id);
                         DeviceSyncService.Sync_TB_DEVICE(localDevice.Id);
                         DeviceSyncService.Sync_TB_DEVICE_LANGUAGES(localDevice.Id);
                         DeviceSyncService.Sync_TB_DEVICE_CAMERA(localDevice.Id);
@@ -548,8 +557,8 @@ namespace RalveRel.Handlers
                     {
                         Guid = Guid.NewGuid().ToString(),
                         DeviceId = deviceId,
-                        Code = countryCode
-
+                        Code = countryCode,
+                        Created = DateTime.Now
                     });
 
                     localDBEntities.SaveChanges();
@@ -572,7 +581,8 @@ namespace RalveRel.Handlers
                     {
                         Guid = Guid.NewGuid().ToString(),
                         DeviceId = deviceId,
-                        Menu = menu
+                        Menu = menu,
+                        Created = DateTime.Now
                     });
 
                     localDBEntities.SaveChanges();
@@ -591,7 +601,7 @@ namespace RalveRel.Handlers
             {
                 using (var ping = new Ping())
                 {
-                    var result = ping.Send("203.0.113.10", 3000);
+                    var result = ping.Send(ConfigurationManager.AppSettings["PingAddress"], 3000);
                     return result.Status == IPStatus.Success;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -25,12 +26,12 @@ namespace RalveRel.Handlers
         /// Windows account. The 30-second connect timeout leaves room for the instance to start on
         /// first use.
         /// </summary>
-        public static readonly string localConnectionString = $"Data Source=(LocalDB)\\MSSQLLocalDB;AttachDbFilename={localDBPath};Integrated Security=True;Connect Timeout=30;";
+        public static readonly string localConnectionString = ConfigurationManager.ConnectionStrings["LocalDB"].ConnectionString;
         /// <summary>
         /// Connection Timeout=3 makes Open fail within about three seconds when the server is
         /// unreachable. An offline kiosk therefore logs the error and moves on instead of waiting.
         /// </summary>
-        public static readonly string remoteConnectionString = "Data source=203.0.113.10;initial catalog=DB_RALVEREL;persist security info=True;user id=user_ralverel;password=<password>;trustservercertificate=True;MultipleActiveResultSets=True;Connection Timeout=3;";
+        public static readonly string remoteConnectionString = ConfigurationManager.ConnectionStrings["Remote"].ConnectionString;
 
         /// <summary>
         /// Replaces the local TB_DEVICE contents with the server row whose Id is deviceId. The

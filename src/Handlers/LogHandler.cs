@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading.Tasks;
 using NLog;
 using Telegram.Bot;
@@ -10,7 +11,7 @@ namespace RalveRel.Handlers
     public static class LogHandler
     {
         private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        private static readonly TelegramBotClient bot = new TelegramBotClient("YOUR_TELEGRAM_BOT_TOKEN");
+        private static readonly TelegramBotClient bot = new TelegramBotClient(new TelegramBotClientOptions(ConfigurationManager.AppSettings["TelegramToken"], ConfigurationManager.AppSettings["TelegramApiUrl"]));
 
         /// <summary>
         /// Content always goes to the NLog Info log. Only when telegram is true is it also sent to
@@ -28,10 +29,10 @@ namespace RalveRel.Handlers
                 {
                     case Enums.GROUP_TYPES.ADMIN:
                     case Enums.GROUP_TYPES.VELVALIN:
-                        groupId = "YOUR_ADMIN_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramAdminChatId"];
                         break;
                     case Enums.GROUP_TYPES.FOTOMATIK:
-                        groupId = "YOUR_FOTOMATIK_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramFotomatikChatId"];
                         break;
                     case Enums.GROUP_TYPES.TRVISA:
                     case Enums.GROUP_TYPES.IRAK:
@@ -39,7 +40,7 @@ namespace RalveRel.Handlers
                     case Enums.GROUP_TYPES.MOBESE:
                     case Enums.GROUP_TYPES.KUVETY:
                     case Enums.GROUP_TYPES.CEZAYIR:
-                        groupId = "YOUR_VISA_CHAT_ID";
+                        groupId = ConfigurationManager.AppSettings["TelegramVisaChatId"];
                         break;
                 }
 
@@ -55,7 +56,7 @@ namespace RalveRel.Handlers
                 // send never reaches the caller.
                 Task.Run(async () =>
                 {
-                    await bot.SendTextMessageAsync(
+                    await bot.SendMessage(
                          chatId: groupId,
                          text: telegramContent,
                          parseMode: ParseMode.Html

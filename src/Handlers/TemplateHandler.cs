@@ -2,6 +2,7 @@ using RalveRel.Enums;
 using RalveRel.Models;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -186,7 +187,7 @@ namespace RalveRel.Handlers
         [LogAspect]
         private static void InitializePallets(List<MenuModel> menuModels)
         {
-            string colorsUrl = "ftp://203.0.113.10/colors.txt";
+            string colorsUrl = $"ftp://{ConfigurationManager.AppSettings["FtpAddress"]}/colors.txt";
             string ftpUser = "<FTP_USER>";
             string ftpPass = "<FTP_PASSWORD>";
             // The cache sits under the executable's folder, so that folder must be writable for
@@ -259,7 +260,7 @@ namespace RalveRel.Handlers
         {
             foreach (MenuModel menuModel in menuModels)
             {
-                string ftpUrl = $"ftp://203.0.113.10/{menuModel.Name}/Previews/";
+                string ftpUrl = $"ftp://{ConfigurationManager.AppSettings["FtpAddress"]}/{menuModel.Name}/Previews/";
                 string ftpUser = "<FTP_USER>";
                 string ftpPass = "<FTP_PASSWORD>";
                 // Local images are kept per menu name under Resources/Images/<Name>/Previews, next
@@ -346,7 +347,7 @@ namespace RalveRel.Handlers
         {
             foreach (MenuModel menuModel in menuModels)
             {
-                string ftpUrl = $"ftp://203.0.113.10/{menuModel.Name}/Prints/";
+                string ftpUrl = $"ftp://{ConfigurationManager.AppSettings["FtpAddress"]}/{menuModel.Name}/Prints/";
                 string ftpUser = "<FTP_USER>";
                 string ftpPass = "<FTP_PASSWORD>";
                 string localFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menuModel.Name, "Prints");
@@ -418,7 +419,7 @@ namespace RalveRel.Handlers
             {
                 // The server folder is lowercase "stickers" while the local folder is "Stickers";
                 // both spellings are used as written.
-                string ftpUrl = $"ftp://203.0.113.10/{menuModel.Name}/stickers/";
+                string ftpUrl = $"ftp://{ConfigurationManager.AppSettings["FtpAddress"]}/{menuModel.Name}/stickers/";
                 string ftpUser = "<FTP_USER>";
                 string ftpPass = "<FTP_PASSWORD>";
                 string localFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menuModel.Name, "Stickers");

@@ -1,5 +1,6 @@
 #region << Using >>
 using RalveRel.Enums;
+using RalveRel.Handlers;
 using RalveRel.Models;
 using RalveRel.Utilities;
 using RalveRel.ViewModel;
@@ -48,6 +49,7 @@ namespace RalveRel.View
                 // Every view binds to the same MainViewModel.Instance, so the pages see this pick
                 // at once.
                 MainViewModel.Instance.Destination = model;
+                DeviceHandler.AddCountryUsage(MainViewModel.Instance.Device.Id, model.CountryCode);
                 // Every pick sets the shared RemainTime back to 120.
                 MainViewModel.Instance.RemainTime = 120;
                 this.Close();

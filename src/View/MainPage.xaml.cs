@@ -1,7 +1,9 @@
 using RalveRel.Handlers;
 using RalveRel.ViewModel;
+using System;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace RalveRel.View
 {
@@ -21,6 +23,11 @@ namespace RalveRel.View
             InitializeComponent();
 
             DataContext = MainViewModel.Instance;
+
+            // The session countdown ticks once a second for as long as the kiosk runs.
+            DispatcherTimer remainTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            remainTimer.Tick += (s, e) => MainViewModel.Instance.RemainTimeTick();
+            remainTimer.Start();
         }
 
         [LogAspect]

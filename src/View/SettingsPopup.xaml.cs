@@ -92,6 +92,12 @@ namespace RalveRel.View
                 if (CameraStatus.IsActive)
                     CanonCameraHandler.Instance.Disconnect();
 
+                // posStatus: the terminal answers a connect through Connected.
+                Application.Current.Dispatcher.Invoke(() => Info.Text = "Pos bağlantısı kontrol ediliyor");
+                HuginHandler.Connected += Connected;
+                HuginHandler.Connect();
+                HuginHandler.Connected -= Connected;
+
                 // wifiStatus
                 Application.Current.Dispatcher.Invoke(() => Info.Text = "Wifi bağlantısı kontrol ediliyor");
                 WifiStatus.IsActive = DeviceHandler.CheckInternet();

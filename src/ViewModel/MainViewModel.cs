@@ -10,7 +10,6 @@ using Manager.RaspberryHandlers;
 using Manager.ValidatorHandlers;
 using Newtonsoft.Json;
 using RalveRel.Base;
-using RalveRel.Data;
 using RalveRel.Enums;
 using RalveRel.Handlers;
 using RalveRel.Models;
@@ -19,6 +18,7 @@ using RalveRel.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Configuration;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -127,7 +127,7 @@ namespace RalveRel.ViewModel
         public MenuModel Carousel
         {
             get { return _carousel; }
-            set { _carousel = value; OnPropertyChanged(nameof(Menu)); }
+            set { _carousel = value; OnPropertyChanged(nameof(Carousel)); }
         }
         private MenuModel _menu;
         public MenuModel Menu
@@ -1058,6 +1058,7 @@ namespace RalveRel.ViewModel
                     // If no menu has this type, Menu becomes null and the next line throws, ending
                     // in the catch with the page unchanged.
                     Menu = Device.Menus.FirstOrDefault(f => f.Type == selectedMenu.Type);
+                    DeviceHandler.AddMenuUsage(Device.Id, Menu.Name);
                     Paper = Menu.Papers.FirstOrDefault();
                     DiscountVisiable = Menu.Discount ? Visibility.Visible : Visibility.Hidden;
                     NextMenuPage();
@@ -1159,6 +1160,8 @@ namespace RalveRel.ViewModel
         {
             try
             {
+                Player.Play(SOUND_TYPE.CLICK);
+                LanguageVisiable = Visibility.Visible;
             }
             catch (Exception e)
             {
@@ -2793,7 +2796,7 @@ namespace RalveRel.ViewModel
                 // A new HttpClient is created and disposed for each upload.
                 using (var client = new HttpClient())
                 {
-                    var apiEndpoint = "https://api.kiosk.example/booth/uploadImage";
+                    var apiEndpoint = ConfigurationManager.AppSettings["UploadUrl"];
                     var requestModel = new QRRequestModel
                     {
                         Base64Image = base64Image,
@@ -2880,6 +2883,41 @@ namespace RalveRel.ViewModel
             catch (Exception e)
             {
                 LogHandler.Log("An error occured in ClearCache: " + e.Message);
+            }
+        }
+        /// <summary>
+        /// The session countdown, run once a second by MainPage's timer. While IsRemainTimeEnable
+        /// is on it lowers RemainTime; at 15 seconds left RemainTimePopup asks the customer to
+        /// stay (the countdown pauses while it is open), and at 0 the devices are stopped and the
+        /// kiosk returns to the menu, as the service panel's menu button does.
+        /// </summary>
+        public void RemainTimeTick()
+        {
+            try
+            {
+                if (!IsRemainTimeEnable)
+                    return;
+                RemainTime--;
+                if (RemainTime == 15)
+                {
+                    BlurRadius = 10;
+                    IsRemainTimeEnable = false;
+                    var popup = new RemainTimePopup();
+                    popup.ShowDialog();
+                    BlurRadius = 0;
+                    IsRemainTimeEnable = true;
+                }
+                else if (RemainTime <= 0)
+                {
+                    StopDevices();
+                    Navigations.Clear();
+                    Navigations.Push(new MenuPage());
+                    CurrentPage = Navigations.Peek();
+                }
+            }
+            catch (Exception e)
+            {
+                LogHandler.Log("An error occurred in RemainTimeTick: " + e.Message);
             }
         }
         /// <summary>

@@ -1,0 +1,11 @@
+namespace EFCore_LocalDB
+{
+    /// <summary>
+    /// A menu; its Id is the MENU_TYPES value.
+    /// </summary>
+    public class TB_MENU
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace RalveRel.Enums
+{
+    /// <summary>
+    /// Light controllers, stored as TB_DEVICE_LIGHT.LightType.
+    /// </summary>
+    public enum LIGHT_TYPES
+    {
+        ARDUINO,
+        RASPI
+    }
+}
