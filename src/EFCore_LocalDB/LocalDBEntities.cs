@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 
@@ -7,7 +6,8 @@ namespace EFCore_LocalDB
     /// <summary>
     /// Entity Framework 6 context of the kiosk's local database (connection string "LocalDB" in
     /// App.config). The tables exist already (Database/LocalDB.sql), so no initializer runs. The
-    /// settings tables keep the central database's Ids; the log tables generate their own.
+    /// settings tables keep the central database's Ids (their Id is not generated); the log tables
+    /// generate their own.
     /// </summary>
     public class LocalDBEntities : DbContext
     {
@@ -41,17 +41,6 @@ namespace EFCore_LocalDB
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
-            modelBuilder.Entity<TB_DEVICE>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_LANGUAGE>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_CAMERA>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_LIGHT>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_PRINTER>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_MENU>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_MENU>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_COUNTRY>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_DOCUMENT>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_MENU_PAPER>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<TB_DEVICE_MENU_PAYMENT>().Property(f => f.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
         }
     }
 }

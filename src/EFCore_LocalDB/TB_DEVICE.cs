@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EFCore_LocalDB
 {
@@ -7,6 +8,7 @@ namespace EFCore_LocalDB
     /// </summary>
     public class TB_DEVICE
     {
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public int Id { get; set; }
         public string DeviceName { get; set; }
         public string Version { get; set; }

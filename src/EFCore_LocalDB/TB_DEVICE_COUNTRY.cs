@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace EFCore_LocalDB
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace EFCore_LocalDB
     /// </summary>
     public class TB_DEVICE_COUNTRY
     {
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public int Id { get; set; }
         public int DeviceId { get; set; }
         public string Country { get; set; }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace EFCore_LocalDB
 {
     /// <summary>
@@ -5,6 +7,7 @@ namespace EFCore_LocalDB
     /// </summary>
     public class TB_DEVICE_MENU_PAYMENT
     {
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public int Id { get; set; }
         public int DeviceMenuId { get; set; }
         public int PaymentType { get; set; }
