@@ -1,5 +1,6 @@
 // Stand-in for the kiosk's hardware library (Manager), Canon camera: a device. A shot makes the
 // EOSDigital camera announce a photo copied from PhotoSource; live view sends JPEG frames of it.
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -86,8 +87,15 @@ namespace Manager.CameraHandlers
             Camera camera = MainCamera;
             if (camera == null || !File.Exists(CameraHandlerResult.PhotoSource))
                 return;
-            using (var frame = new MemoryStream(File.ReadAllBytes(CameraHandlerResult.PhotoSource)))
-                camera.OnLiveViewFrame(frame);
+            try
+            {
+                using (var frame = new MemoryStream(File.ReadAllBytes(CameraHandlerResult.PhotoSource)))
+                    camera.OnLiveViewFrame(frame);
+            }
+            catch (Exception)
+            {
+                // A frame that cannot be handed on is dropped, as a camera drops frames.
+            }
         }
     }
 }

@@ -55,9 +55,16 @@ namespace Manager.CameraHandlers
         {
             if (!File.Exists(CameraHandlerResult.PhotoSource))
                 return;
-            using (var frame = new Bitmap(CameraHandlerResult.PhotoSource))
-                OnFrameReceived?.Invoke(frame);
-            OnFpsUpdated?.Invoke(10);
+            try
+            {
+                using (var frame = new Bitmap(CameraHandlerResult.PhotoSource))
+                    OnFrameReceived?.Invoke(frame);
+                OnFpsUpdated?.Invoke(10);
+            }
+            catch (Exception)
+            {
+                // A frame that cannot be handed on is dropped, as a camera drops frames.
+            }
         }
     }
 }
