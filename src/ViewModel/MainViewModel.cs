@@ -2899,26 +2899,40 @@ namespace RalveRel.ViewModel
                     return;
                 RemainTime--;
                 if (RemainTime == 15)
-                {
-                    BlurRadius = 10;
-                    IsRemainTimeEnable = false;
-                    var popup = new RemainTimePopup();
-                    popup.ShowDialog();
-                    BlurRadius = 0;
-                    IsRemainTimeEnable = true;
-                }
+                    OpenRemainTimePopup();
                 else if (RemainTime <= 0)
                 {
                     StopDevices();
-                    Navigations.Clear();
-                    Navigations.Push(new MenuPage());
-                    CurrentPage = Navigations.Peek();
+                    ReturnToMenu();
                 }
             }
             catch (Exception e)
             {
                 LogHandler.Log("An error occurred in RemainTimeTick: " + e.Message);
             }
+        }
+        /// <summary>
+        /// Modal, like the other popups: blur on and the countdown paused while it is open.
+        /// </summary>
+        [LogAspect]
+        private void OpenRemainTimePopup()
+        {
+            BlurRadius = 10;
+            IsRemainTimeEnable = false;
+            var popup = new RemainTimePopup();
+            popup.ShowDialog();
+            BlurRadius = 0;
+            IsRemainTimeEnable = true;
+        }
+        /// <summary>
+        /// Makes the menu the only page, which ends the session through the CurrentPage setter.
+        /// </summary>
+        [LogAspect]
+        private void ReturnToMenu()
+        {
+            Navigations.Clear();
+            Navigations.Push(new MenuPage());
+            CurrentPage = Navigations.Peek();
         }
         /// <summary>
         /// Stops every device regardless of which one was in use; StopPos alone blocks for about
