@@ -8,6 +8,9 @@ dotnet build RalveRel.sln -nologo -v q -clp:ErrorsOnly || exit 1
 
 work=$(mktemp -d)
 export RALVEREL_WORK="$work" XDG_DATA_HOME="$work/data"
+# No sound card here: the kiosk's sounds go to ALSA's null device.
+printf 'pcm.!default { type null }\n' > "$work/asound.conf"
+export ALSA_CONFIG_PATH="$work/asound.conf"
 mkdir -p "$work/ftp"
 pids=""
 trap 'kill $pids 2>/dev/null; wait 2>/dev/null' EXIT

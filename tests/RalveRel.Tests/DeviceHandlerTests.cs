@@ -28,17 +28,17 @@ namespace RalveRel.Tests
             Assert.Equal(9, device.Light.InitPin);
             Assert.Equal(PRINTER_TYPES.DNP, device.Printer.Type);
             Assert.Equal(20, device.Printer.MarginX);
-            Assert.Equal(new[] { MENU_TYPES.PHOTOROLL, MENU_TYPES.PASSPHOTO }, device.Menus.Select(m => m.Type));
+            Assert.Equal("PHOTOROLL PASSPHOTO", string.Join(" ", device.Menus.Select(m => m.Type)));
             MenuModel photoroll = device.Menus[0], passphoto = device.Menus[1];
             Assert.Equal("Photoroll", photoroll.Name);
             Assert.True(photoroll.Discount);
             Assert.Equal(new[] { 100.0, 180.0 }, photoroll.Papers.Select(p => p.Price));
-            Assert.Equal(new[] { PAYMENT_TYPES.CASH, PAYMENT_TYPES.POS }, photoroll.Payments.Select(p => p.Type));
+            Assert.Equal("CASH POS", string.Join(" ", photoroll.Payments.Select(p => p.Type)));
             Assert.Empty(photoroll.Countries);
             Assert.Equal(new[] { "TR", "DE" }, passphoto.Countries.Select(c => c.CountryCode));
             Assert.Equal(new[] { "Vize", "Pasaport" }, passphoto.Documents.Select(d => d.Document));
             Assert.Equal(250m, passphoto.Documents[0].Price2);
-            Assert.Equal(new[] { PAYMENT_TYPES.FLASK }, passphoto.Payments.Select(p => p.Type));
+            Assert.Equal(PAYMENT_TYPES.FLASK, passphoto.Payments.Single().Type);
             using (var local = Db.Local())
             {
                 Assert.Equal(new[] { 7 }, local.Query<int>("SELECT DISTINCT DeviceId FROM TB_DEVICE_LANGUAGE"));
@@ -55,13 +55,13 @@ namespace RalveRel.Tests
             using (var central = Db.Central())
                 central.Execute("UPDATE TB_DEVICE SET DeviceName = @name WHERE Id = @id", new { name = "Renamed", id = 7 });
 
-            using (Setting.Offline())
+            Offline.Run(() =>
             {
                 DeviceModel device = DeviceHandler.GetDevice();
 
                 Assert.Equal("Kiosk-7", device.DeviceName);
                 Assert.Equal(2, device.Menus.Count);
-            }
+            });
         }
 
         [Theory]
@@ -78,8 +78,7 @@ namespace RalveRel.Tests
             using (var local = Db.Local())
                 local.Execute("DELETE FROM " + table);
 
-            using (Setting.Offline())
-                Assert.Null(DeviceHandler.GetDevice());
+            Offline.Run(() => Assert.Null(DeviceHandler.GetDevice()));
         }
 
         [Fact]

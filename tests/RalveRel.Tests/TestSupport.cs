@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Specialized;
-using System.Configuration;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Dapper;
 using RalveRel.Handlers;
 using Xunit;
@@ -157,35 +154,49 @@ namespace RalveRel.Tests
     }
 
     /// <summary>
-    /// Changes an appSettings value of the test configuration until disposed (the program reads
-    /// them through ConfigurationManager, whose collection is read-only).
+    /// Runs a test in an application domain whose configuration points CheckInternet's ping at a
+    /// name that does not resolve, so the kiosk is offline there. The test is a lambda that
+    /// captures nothing (it runs in the other domain).
     /// </summary>
-    internal sealed class Setting : IDisposable
+    internal static class Offline
     {
-        private static readonly PropertyInfo ReadOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-        private readonly string _key;
-        private readonly string _old;
-
-        public Setting(string key, string value)
+        public static void Run(CrossAppDomainDelegate test)
         {
-            _key = key;
-            _old = ConfigurationManager.AppSettings[key];
-            Write(key, value);
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string config = System.IO.Path.Combine(baseDirectory, "offline.config");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("<add key=\"PingAddress\" value=\"127.0.0.1\" />", "<add key=\"PingAddress\" value=\"offline.invalid\" />"));
+            AppDomain domain = AppDomain.CreateDomain("offline", null, new AppDomainSetup { ApplicationBase = baseDirectory, ConfigurationFile = config });
+            try
+            {
+                var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+                string failure = runner.Run(test);
+                if (failure != null)
+                    throw new Xunit.Sdk.XunitException("Offline: " + failure);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         /// <summary>
-        /// CheckInternet's ping fails: the kiosk is offline.
+        /// Runs the test inside the offline domain and hands back its failure as text.
         /// </summary>
-        public static Setting Offline() => new Setting("PingAddress", "offline.invalid");
-
-        public void Dispose() => Write(_key, _old);
-
-        private static void Write(string key, string value)
+        public sealed class Runner : MarshalByRefObject
         {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            ReadOnly.SetValue(settings, false);
-            settings[key] = value;
-            ReadOnly.SetValue(settings, true);
+            public string Run(CrossAppDomainDelegate test)
+            {
+                try
+                {
+                    test();
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    return e.ToString();
+                }
+            }
         }
     }
 }
