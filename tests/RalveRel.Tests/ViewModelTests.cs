@@ -66,6 +66,20 @@ namespace RalveRel.Tests
         }
 
         [Fact]
+        public void TheLanguageChoiceOpensAndAPickSetsTheLanguageAndClosesIt()
+        {
+            var english = new LanguageModel { LanguageCode = "EN" };
+            vm.LanguageVisiable = Visibility.Hidden;
+
+            vm.OpenLanguagePopupCommand.Execute(null);
+            Assert.Equal(Visibility.Visible, vm.LanguageVisiable);
+
+            vm.SelectLanguageCommand.Execute(english);
+            Assert.Same(english, vm.Device.Language);
+            Assert.Equal(Visibility.Hidden, vm.LanguageVisiable);
+        }
+
+        [Fact]
         public void TheCountdownRunsOnlyWhileItIsOnAndAtZeroStopsTheDevices()
         {
             vm.IsRemainTimeEnable = false;
