@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Dapper;
 using EFCore_LocalDB;
@@ -208,23 +209,35 @@ namespace RalveRel.Tests
             }
         }
 
-        [Theory]
-        [InlineData("TB_LOG_ACCOUNTING_BARCODE", "Menu, Barcode, BarcodeType", "'Photoroll', 'X1', 'JALRAFEN'")]
-        [InlineData("TB_LOG_ACCOUNTING_CARD", "Menu, Price, Card", "'Photoroll', 135, '4543'")]
-        [InlineData("TB_LOG_ACCOUNTING_CASH", "Menu, Price", "'Photoroll', 50")]
-        [InlineData("TB_LOG_BOOT", "BootType", "'APP'")]
-        [InlineData("TB_LOG_COUNTRY_USAGE", "Code", "'DE'")]
-        [InlineData("TB_LOG_MENU_USAGE", "Menu", "'Photoroll'")]
-        public void EachLogSyncSendsTheRowsTheServerLacksAndDeletesThemLocally(string table, string columns, string values)
+        /// <summary>
+        /// A row of each local log table, by Guid and device.
+        /// </summary>
+        private static readonly Dictionary<string, Func<string, int, object>> LogRows = new Dictionary<string, Func<string, int, object>>
         {
-            string insert = $"INSERT INTO {table} (Guid, DeviceId, Created, {columns}) VALUES (@guid, @deviceId, @created, {values})";
+            ["TB_LOG_ACCOUNTING_BARCODE"] = (guid, device) => new { Guid = guid, DeviceId = device, Menu = "Photoroll", Barcode = "X1", BarcodeType = "JALRAFEN", Created = DateTime.Now },
+            ["TB_LOG_ACCOUNTING_CARD"] = (guid, device) => new { Guid = guid, DeviceId = device, Menu = "Photoroll", Price = 135, Card = "4543", Authorization = "A1", Created = DateTime.Now },
+            ["TB_LOG_ACCOUNTING_CASH"] = (guid, device) => new { Guid = guid, DeviceId = device, Menu = "Photoroll", Price = 50, Created = DateTime.Now },
+            ["TB_LOG_BOOT"] = (guid, device) => new { Guid = guid, DeviceId = device, BootType = "APP", Created = DateTime.Now },
+            ["TB_LOG_COUNTRY_USAGE"] = (guid, device) => new { Guid = guid, DeviceId = device, Code = "DE", Created = DateTime.Now },
+            ["TB_LOG_MENU_USAGE"] = (guid, device) => new { Guid = guid, DeviceId = device, Menu = "Photoroll", Created = DateTime.Now },
+        };
+
+        [Theory]
+        [InlineData("TB_LOG_ACCOUNTING_BARCODE")]
+        [InlineData("TB_LOG_ACCOUNTING_CARD")]
+        [InlineData("TB_LOG_ACCOUNTING_CASH")]
+        [InlineData("TB_LOG_BOOT")]
+        [InlineData("TB_LOG_COUNTRY_USAGE")]
+        [InlineData("TB_LOG_MENU_USAGE")]
+        public void EachLogSyncSendsTheRowsTheServerLacksAndDeletesThemLocally(string table)
+        {
             using (var local = Db.Local())
             using (var central = Db.Central())
             {
-                foreach (string guid in new[] { "new", "sent" })
-                    local.Execute(insert, new { guid, deviceId = 7, created = DateTime.Now });
-                local.Execute(insert, new { guid = "other kiosk", deviceId = 8, created = DateTime.Now });
-                central.Execute(insert, new { guid = "sent", deviceId = 7, created = DateTime.Now });
+                Db.Insert(local, table, LogRows[table]("new", 7));
+                Db.Insert(local, table, LogRows[table]("sent", 7));
+                Db.Insert(local, table, LogRows[table]("other kiosk", 8));
+                Db.Insert(central, table, LogRows[table]("sent", 7));
 
                 typeof(DeviceSyncService).GetMethod("Sync_" + table).Invoke(null, new object[] { 7 });
 

@@ -92,7 +92,7 @@ namespace RalveRel.Tests
         public static void Insert(SqlConnection connection, string table, object row)
         {
             var names = row.GetType().GetProperties().Select(p => p.Name).ToList();
-            connection.Execute($"INSERT INTO {table} ({string.Join(", ", names)}) VALUES ({string.Join(", ", names.Select(n => "@" + n))})", row);
+            connection.Execute($"INSERT INTO {table} ({string.Join(", ", names.Select(n => "[" + n + "]"))}) VALUES ({string.Join(", ", names.Select(n => "@" + n))})", row);
         }
 
         public static object Device(int id, string name, int group) => new
