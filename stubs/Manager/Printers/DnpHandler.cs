@@ -1,5 +1,6 @@
 // Stand-in for the kiosk's hardware library (Manager), DNP printer: a device. Check reports
-// the paper count it keeps; Print writes the file to OutputFolder and lowers the count.
+// the paper count it keeps; Print copies the file to
+// <temp>/RalveRel-printed/<printer> and lowers the count.
 namespace Manager.DnpHandlers
 {
     public class DnpResult
@@ -12,8 +13,6 @@ namespace Manager.DnpHandlers
     public static class DnpHandler
     {
         private static readonly StandInPrinter printer = new StandInPrinter("DNP", 400);
-
-        public static string OutputFolder => printer.OutputFolder;
 
         public static DnpResult Check() => new DnpResult { Success = true, Count = printer.Paper, Message = "Ready" };
 

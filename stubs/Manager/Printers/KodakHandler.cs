@@ -1,5 +1,6 @@
 // Stand-in for the kiosk's hardware library (Manager), KODAK printer: a device. Check reports
-// the paper count it keeps; Print writes the file to OutputFolder and lowers the count.
+// the paper count it keeps; Print copies the file to
+// <temp>/RalveRel-printed/<printer> and lowers the count.
 namespace Manager.KodakHandlers
 {
     public class KodakResult
@@ -12,8 +13,6 @@ namespace Manager.KodakHandlers
     public static class KodakHandler
     {
         private static readonly StandInPrinter printer = new StandInPrinter("KODAK", 375);
-
-        public static string OutputFolder => printer.OutputFolder;
 
         public static KodakResult Check() => new KodakResult { Success = true, Count = printer.Paper, Message = "Ready" };
 
