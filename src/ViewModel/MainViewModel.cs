@@ -647,7 +647,7 @@ namespace RalveRel.ViewModel
         #region Pages
         /// <summary>
         /// Continues from the menu to payment. Passport-photo menus first reset the destination,
-        /// document and guide cursors.
+        /// document and guide cursors and show the biometric page, whose continue leads to payment.
         /// </summary>
         [LogAspect]
         private void NextMenuPage()
@@ -664,7 +664,8 @@ namespace RalveRel.ViewModel
                     BioMouseCursor2 = Visibility.Hidden;
                     Navigations.Push(new BiometricPage());
                 }
-                Navigations.Push(new PaymentPage());
+                else
+                    Navigations.Push(new PaymentPage());
                 CurrentPage = Navigations.Peek();
             }
             catch (Exception e)
