@@ -56,7 +56,7 @@ namespace RalveRel.Handlers
                         DeviceSyncService.Sync_TB_DEVICE_DOCUMENT(localDevice.Id);
                         DeviceSyncService.Sync_TB_DEVICE_MENU_PAPER(localDevice.Id);
                         DeviceSyncService.Sync_TB_DEVICE_MENU_PAYMENT(localDevice.Id);
-                        localDevice = localDBEntities.TB_DEVICE.FirstOrDefault();
+                        localDevice = localDBEntities.TB_DEVICE.AsNoTracking().FirstOrDefault();
                     }
 
                     var languages = localDBEntities.TB_DEVICE_LANGUAGE.Where(f => f.DeviceId == localDevice.Id).ToList();

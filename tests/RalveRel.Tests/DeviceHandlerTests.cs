@@ -18,9 +18,13 @@ namespace RalveRel.Tests
         [Fact]
         public void GetDeviceCopiesThisKiosksRowsFromTheCentralDatabaseAndBuildsTheDevice()
         {
+            using (var local = Db.Local())
+                local.Execute("UPDATE TB_DEVICE SET DeviceName = @name, Volume = @volume WHERE Id = @id", new { name = "Old-7", volume = 40, id = 7 });
+
             DeviceModel device = DeviceHandler.GetDevice();
 
             Assert.Equal("Kiosk-7", device.DeviceName);
+            Assert.Equal(80, device.Volume);
             Assert.Equal(GROUP_TYPES.FOTOMATIK, device.Group);
             Assert.Equal(new[] { "TR", "EN" }, device.Languages.Select(l => l.LanguageCode));
             Assert.Equal("TR", device.Language.LanguageCode);
