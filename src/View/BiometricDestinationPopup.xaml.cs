@@ -93,11 +93,11 @@ namespace RalveRel.View
         }
         #endregion
 
-        #region << Window - Unloaded >>
+        #region << Window - Closed >>
         /// <summary>
-        /// Window - Unloaded
+        /// Window - Closed
         /// </summary>
-        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             Timer.Stop();
         }

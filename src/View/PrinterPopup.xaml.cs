@@ -22,7 +22,7 @@ namespace RalveRel.View
         [LogAspect]
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // The popup closes itself 15 seconds after loading. Until Unloaded stops the timer, it
+            // The popup closes itself 15 seconds after loading. Until Closed stops the timer, it
             // keeps ticking.
             Timer = new DispatcherTimer();
             Timer.Interval = TimeSpan.FromSeconds(15);
@@ -37,7 +37,7 @@ namespace RalveRel.View
         }
 
         [LogAspect]
-        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             Timer.Stop();
         }

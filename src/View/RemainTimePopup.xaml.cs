@@ -49,7 +49,7 @@ namespace RalveRel.View
         }
 
         [LogAspect]
-        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             Timer.Stop();
         }

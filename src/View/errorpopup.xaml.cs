@@ -42,7 +42,7 @@ namespace RalveRel.View
             
         }
         [LogAspect]
-        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        private void Window_Closed(object sender, EventArgs e)
         {
             Timer.Stop();
         }
