@@ -237,7 +237,7 @@ namespace RalveRel.Handlers
                         {
                             PalleteModel palleteModel = new PalleteModel
                             {
-                                Index = 0,
+                                Index = index,
                                 Background = parts[1].Trim(),
                                 Foreground = parts[2].Trim(),
                                 IsSelected = false
@@ -541,12 +541,21 @@ namespace RalveRel.Handlers
             request.Method = WebRequestMethods.Ftp.DownloadFile;
             request.Credentials = new NetworkCredential(username, password);
             // FileMode.Create creates the file or truncates an existing one before the copy
-            // starts.
-            using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
-            using (Stream ftpStream = response.GetResponseStream())
-            using (FileStream localFileStream = new FileStream(localFilePath, FileMode.Create))
+            // starts. A download that breaks off deletes the partial file, so the next sync, which
+            // compares names only, fetches it again.
+            try
             {
-                ftpStream.CopyTo(localFileStream);
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                using (Stream ftpStream = response.GetResponseStream())
+                using (FileStream localFileStream = new FileStream(localFilePath, FileMode.Create))
+                {
+                    ftpStream.CopyTo(localFileStream);
+                }
+            }
+            catch
+            {
+                File.Delete(localFilePath);
+                throw;
             }
         }
 
