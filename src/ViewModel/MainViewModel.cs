@@ -2490,6 +2490,7 @@ namespace RalveRel.ViewModel
                     // PreviewPrintImage holds a copy, and Preview is built through a PNG round
                     // trip. OnLoad plus Freeze let it be bound from any thread after the stream is
                     // disposed.
+                    PreviewPrintImage?.Dispose();
                     PreviewPrintImage = new System.Drawing.Bitmap(response.Image);
                     using (var memory = new MemoryStream())
                     {
@@ -2503,6 +2504,7 @@ namespace RalveRel.ViewModel
                         bitmapImage.Freeze();
                         Preview = bitmapImage;
                     }
+                    response.Image.Dispose();
                 }
                 else
                     Preview = null;
@@ -2522,6 +2524,9 @@ namespace RalveRel.ViewModel
         {
             try
             {
+                // Cleared first, so a layout that fails leaves no image of an earlier customer
+                // for Print.
+                OrginalPrintImage = null;
                 // Same FILMARK rule as in GeneratePreview.
                 if (Menu.Type == MENU_TYPES.FILMARK)
                 {
