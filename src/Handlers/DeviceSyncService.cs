@@ -792,7 +792,8 @@ namespace RalveRel.Handlers
                             var newLogs = localData.Where(b => !remoteGuids.Contains(b.Guid)).ToList();
 
                             // This list is empty when every local log is already on the server. In
-                            // that case nothing is sent or deleted, and those local rows stay.
+                            // that case nothing is sent or deleted, and those local rows stay until
+                            // a run that sends new rows.
                             if (newLogs.Count > 0)
                             {
                                 foreach (var b in newLogs)
@@ -817,21 +818,18 @@ namespace RalveRel.Handlers
                                 }
 
                                 // Deletes by Guid rather than clearing the table, so logs written
-                                // locally after the read above survive until the next run. Rows
-                                // skipped because the server already had them are not deleted
-                                // here, and each later run filters them out again. Dapper expands
-                                // Guids into one parameter per value, and SQL Server accepts at
-                                // most 2100 parameters per command. With DeviceId taking one of
-                                // those, more than 2099 new logs makes this delete throw after the
-                                // inserts have already gone up.
+                                // locally after the read above survive until the next run. Every
+                                // row read above is now on the server, including those an earlier
+                                // run sent before it failed, so all of them are deleted. Dapper
+                                // runs the delete once per row, so no parameter limit applies.
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_ACCOUNTING_BARCODE
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(b => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(b => b.Guid)
-                                });
+                                    b.Guid
+                                }));
                             }
                         }
                     }
@@ -908,17 +906,16 @@ namespace RalveRel.Handlers
                                     });
                                 }
 
-                                // Only the Guids just sent are deleted. With the DeviceId
-                                // parameter included, the 2100-parameter limit allows at most 2099
-                                // of them per run.
+                                // Every Guid read above is deleted, one row per command, as
+                                // the server now holds them all.
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_ACCOUNTING_CARD
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(c => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(c => c.Guid)
-                                });
+                                    c.Guid
+                                }));
                             }
                         }
                     }
@@ -982,11 +979,11 @@ namespace RalveRel.Handlers
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_ACCOUNTING_CASH
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(c => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(c => c.Guid)
-                                });
+                                    c.Guid
+                                }));
                             }
                         }
                     }
@@ -1044,16 +1041,16 @@ namespace RalveRel.Handlers
                                     });
                                 }
 
-                                // Rows the server already held before this run are not in newLogs
-                                // and are left in the local table.
+                                // Rows the server already held before this run are deleted as
+                                // well.
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_BOOT
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(b => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(b => b.Guid)
-                                });
+                                    b.Guid
+                                }));
                             }
                         }
                     }
@@ -1114,11 +1111,11 @@ namespace RalveRel.Handlers
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_COUNTRY_USAGE
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(c => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(c => c.Guid)
-                                });
+                                    c.Guid
+                                }));
                             }
                         }
                     }
@@ -1181,11 +1178,11 @@ namespace RalveRel.Handlers
                                 localConnection.Execute(@"
                                     DELETE FROM TB_LOG_MENU_USAGE
                                     WHERE DeviceId = @DeviceId
-                                    AND Guid IN @Guids", new
+                                    AND Guid = @Guid", localData.Select(m => new
                                 {
                                     DeviceId = deviceId,
-                                    Guids = newLogs.Select(m => m.Guid)
-                                });
+                                    m.Guid
+                                }));
                             }
                         }
                     }

@@ -246,7 +246,7 @@ namespace RalveRel.Tests
                 typeof(DeviceSyncService).GetMethod("Sync_" + table).Invoke(null, new object[] { 7 });
 
                 Assert.Equal(new[] { "new", "sent" }, central.Query<string>($"SELECT Guid FROM {table} ORDER BY Guid"));
-                Assert.Equal(new[] { "other kiosk", "sent" }, local.Query<string>($"SELECT Guid FROM {table} ORDER BY Guid"));
+                Assert.Equal(new[] { "other kiosk" }, local.Query<string>($"SELECT Guid FROM {table} ORDER BY Guid"));
             }
         }
 
