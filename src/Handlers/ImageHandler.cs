@@ -141,7 +141,7 @@ namespace RalveRel.Handlers
 
                         foreach (var image in imagesWithLocationAndSize)
                         {
-                            var imageScale = ScaleByWidth(image.image, image.size.Width);
+                            using (var imageScale = ScaleByWidth(image.image, image.size.Width))
                             using (var bmp = CropCenter(imageScale, image.size.Width, image.size.Height))
                             {
                                 g.DrawImage(bmp, new Rectangle(image.location, image.size));
@@ -308,7 +308,7 @@ namespace RalveRel.Handlers
 
                         foreach (var image in imagesWithLocationAndSize)
                         {
-                            var imageScale = ScaleByWidth(image.image, image.size.Width);
+                            using (var imageScale = ScaleByWidth(image.image, image.size.Width))
                             using (var bmp = CropCenter(imageScale, image.size.Width, image.size.Height))
                             {
                                 // Rotate270FlipNone turns the W×H tile into H×W, so the
@@ -499,7 +499,7 @@ namespace RalveRel.Handlers
 
                         foreach (var image in imagesWithLocationAndSize)
                         {
-                            var imageScale = ScaleByWidth(image.image, image.size.Width);
+                            using (var imageScale = ScaleByWidth(image.image, image.size.Width))
                             using (var bmp = CropCenter(imageScale, image.size.Width, image.size.Height))
                             {
                                 g.DrawImage(bmp, new Rectangle(image.location, image.size));
@@ -508,6 +508,7 @@ namespace RalveRel.Handlers
                             {
                                 g.DrawRectangle(pen, new Rectangle(image.location, image.size));
                             }
+                            image.image.Dispose();
                         }
 
                         foreach (var image in filmImageWithLocationAndSize)
@@ -671,7 +672,7 @@ namespace RalveRel.Handlers
 
                         foreach (var image in imagesWithLocationAndSize)
                         {
-                            var imageScale = ScaleByWidth(image.image, image.size.Width);
+                            using (var imageScale = ScaleByWidth(image.image, image.size.Width))
                             using (var bmp = CropCenter(imageScale, image.size.Width, image.size.Height))
                             {
                                 g.DrawImage(bmp, new Rectangle(image.location, image.size));
@@ -868,7 +869,7 @@ namespace RalveRel.Handlers
 
                         foreach (var image in imagesWithLocationAndSize)
                         {
-                            var imageScale = ScaleByWidth(image.image, image.size.Width);
+                            using (var imageScale = ScaleByWidth(image.image, image.size.Width))
                             using (var bmp = CropCenter(imageScale, image.size.Width, image.size.Height))
                             {
                                 // The 470x470 tiles are square, so swapping the size changes
@@ -1046,7 +1047,7 @@ namespace RalveRel.Handlers
                     {
                         // PNG keeps the alpha channel that the later overlay onto the sheet
                         // depends on.
-                        SKImage snapshot = surface.Snapshot();
+                        using (SKImage snapshot = surface.Snapshot())
                         using (SKData data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(memoryStream);
@@ -1283,7 +1284,7 @@ namespace RalveRel.Handlers
 
                     using (var memoryStream = new MemoryStream())
                     {
-                        SKImage snapshot = surface.Snapshot();
+                        using (SKImage snapshot = surface.Snapshot())
                         using (SKData data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(memoryStream);
@@ -1496,7 +1497,7 @@ namespace RalveRel.Handlers
 
                     using (var memoryStream = new MemoryStream())
                     {
-                        SKImage snapshot = surface.Snapshot();
+                        using (SKImage snapshot = surface.Snapshot())
                         using (SKData data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             data.SaveTo(memoryStream);
@@ -1659,6 +1660,8 @@ namespace RalveRel.Handlers
                 var qrCodeBitmapCornerRounded = MakeCornersRounded(qrCodeBitmap, 100);
                 var qrCodeBitmapCrop = ResizeImage(qrCodeBitmapCornerRounded, 200, 200);
                 var qrCodeBitmapImage = ConvertBitmapToBitmapImage(qrCodeBitmapCrop);
+                qrCodeBitmapCrop.Dispose();
+                qrCodeBitmapCornerRounded.Dispose();
                 return qrCodeBitmapImage;
             }
         }
@@ -1803,10 +1806,11 @@ namespace RalveRel.Handlers
             using (var qrCodeData = qrGenerator.CreateQrCode(textFull, QRCoder.QRCodeGenerator.ECCLevel.Q))
             using (var qrCode = new QRCoder.QRCode(qrCodeData))
             using (Bitmap qrCodeBitmap = qrCode.GetGraphic(20, Color.Black, ColorTranslator.FromHtml("#FFF9D9"), true))
+            using (Bitmap qrCodeBitmapCornerRounded = MakeCornersRounded(qrCodeBitmap, 100))
             {
                 // ResizeImage stretches to exactly width×height. The QR bitmap is square, so a
                 // square target keeps the modules square.
-                var qrCodeBitmapResized = ResizeImage(MakeCornersRounded(qrCodeBitmap, 100), width, height);
+                var qrCodeBitmapResized = ResizeImage(qrCodeBitmapCornerRounded, width, height);
                 return qrCodeBitmapResized;
             }
         }
