@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Net;
 using System.Threading.Tasks;
 using NLog;
 using Telegram.Bot;
@@ -44,12 +45,12 @@ namespace RalveRel.Handlers
                         break;
                 }
 
-                // The text is parsed as HTML, and the time uses the current culture's default
-                // format.
+                // The text is parsed as HTML, so the device name and content are escaped, and the
+                // time uses the current culture's default format.
                 string telegramContent =
                     "<strong><strong> &#x1F4A5 INFORMATION &#x1F4A5 </strong></strong>\n" +
-                    "<strong>CIHAZ : " + Instance.Device.DeviceName + " </strong >\n" +
-                    "<strong>MESAJ: " + content + " </strong >\n" +
+                    "<strong>CIHAZ : " + WebUtility.HtmlEncode(Instance.Device.DeviceName) + " </strong >\n" +
+                    "<strong>MESAJ: " + WebUtility.HtmlEncode(content) + " </strong >\n" +
                     "<strong>TARIH : " + DateTime.Now.ToString() + " </strong >\n\n";
 
                 // Sent on a thread-pool task without waiting, so Log returns at once and a failed

@@ -150,7 +150,7 @@ namespace RalveRel.View
                 password.Password += numberBtn.Content.ToString();
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private async void Button_Click_2(object sender, RoutedEventArgs e)
         {
             if (password.Password != "3686")
             {
@@ -159,10 +159,10 @@ namespace RalveRel.View
             }
 
             Application.Current.Dispatcher.Invoke(() => Info.Text = "Flash gönderiliyor");
-            // Runs on the UI thread, so the dialog is blocked while the light is held on for 2
-            // seconds.
+            // The light is held on for 2 seconds without blocking the UI thread, so the sending
+            // message is shown meanwhile.
             MainViewModel.Instance.OpenLight();
-            Thread.Sleep(2000);
+            await Task.Delay(2000);
             MainViewModel.Instance.CloseLight();
             Application.Current.Dispatcher.Invoke(() => Info.Text = "Flash gönderildi");
         }
