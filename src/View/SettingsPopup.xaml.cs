@@ -9,7 +9,6 @@ using RalveRel.Handlers;
 using RalveRel.Models;
 using RalveRel.ViewModel;
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
